@@ -21,9 +21,9 @@ namespace Vintagestory.API.Common
 {
     public enum EnumAppSide { Server, Client }
     public enum EnumHandling { PassThrough, PreventDefault, PreventSubsequent }
-    public enum EnumBlockAccessFlags { None, BuildOrBreak, Use }
-    public enum EnumMouseButton { Left, Middle, Right }
-    public enum EnumHandInteract { None, HeldItemAttack }
+    public enum EnumBlockAccessFlags { Use }
+    public enum EnumMouseButton { Left, Right }
+    public enum EnumHandInteract { HeldItemAttack }
     public enum EnumItemClass { Block, Item }
 
     public record AssetLocation(string Domain, string Path)

@@ -1,5 +1,4 @@
-// Stand-in for the Vintage Story game: a plain engine for one side (server or client) over an assets folder and a mod's assembly,
-// one world of blocks by position, one player, no sound device and no renderer.
+// Stand-in for the Vintage Story game: a plain engine for one side over an assets folder and a mod, with one world and one player.
 using System;
 using System.Collections.Generic;
 using System.IO;
