@@ -64,23 +64,23 @@ namespace LittleThings
         public override bool OnBlockInteractStart(
             IWorldAccessor world, IPlayer byPlayer, BlockSelection blockSel)
         {
-            BlockEntityChoppingBlock beclosool =
+            BlockEntityChoppingBlock blockEntity =
                 world.BlockAccessor.GetBlockEntity(blockSel.Position)
                 as BlockEntityChoppingBlock;
 
-            return beclosool.OnPlayerInteract(world, byPlayer);
+            return blockEntity.OnPlayerInteract(world, byPlayer);
         }
 
         public override void OnBlockBroken(
         IWorldAccessor world, BlockPos pos, IPlayer byPlayer,
         float dropQuantityMultiplier = 1f)
         {
-            BlockEntityChoppingBlock beclosool =
+            BlockEntityChoppingBlock blockEntity =
                 world.BlockAccessor.GetBlockEntity(pos)
                 as BlockEntityChoppingBlock;
 
             ItemSlot held = byPlayer.InventoryManager.ActiveHotbarSlot;
-            bool dropBlock = beclosool.OnPlayerBreak(world, byPlayer, held);
+            bool dropBlock = blockEntity.OnPlayerBreak(world, byPlayer, held);
 
             if (dropBlock)
             {
