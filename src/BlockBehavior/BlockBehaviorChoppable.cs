@@ -47,7 +47,7 @@ namespace LittleThings
                         if (stacks != null) stacklist.AddRange(stacks);
                     }
                 }
-                WorldInteraction[] interactions = new WorldInteraction[]
+                return new WorldInteraction[]
                 {
                     new WorldInteraction()
                     {
@@ -57,8 +57,6 @@ namespace LittleThings
                         Itemstacks = stacklist.ToArray()
                     }
                 };
-
-                return interactions;
             });
         }
 

@@ -41,7 +41,7 @@ namespace LittleThings
                     }
                 }
 
-                WorldInteraction[] interactions = new WorldInteraction[] {
+                return new WorldInteraction[] {
                     new WorldInteraction()
                     {
                         ActionLangCode = "littlethings:blockhelp-choppingblock-rightclick-ingredient",
@@ -56,8 +56,6 @@ namespace LittleThings
                         Itemstacks = stacklistTools.ToArray()
                     }
                 };
-
-                return interactions;
             });
         }
 

@@ -69,7 +69,7 @@ namespace LittleThings
             }
 
             sapi.World.Logger.Event("{0} chopping block recipes loaded, {1} ignored", recipeQuantity, ignored);
-            sapi.World.Logger.StoryEvent(Lang.Get("littlethings:The split wood..."), new object[0]);
+            sapi.World.Logger.StoryEvent(Lang.Get("littlethings:The split wood..."));
         }
 
         private void LoadChoppingBlockRecipe(AssetLocation path, ChoppingBlockRecipe recipe, ref int countRegistered, ref int countIgnored)
@@ -84,7 +84,7 @@ namespace LittleThings
             if (subNames.Length > 0)
             {
                 List<ChoppingBlockRecipe> subRecipes = new List<ChoppingBlockRecipe>();
-                for (int l = subNames.Length, i = 0; i < l; i++)
+                for (int i = 0; i < subNames.Length; i++)
                 {
                     if (subRecipes.Count == i) subRecipes.Add(recipe.Clone());
 
